@@ -12,7 +12,8 @@ using KNmKrkilBD.ServiceReference;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono's WCF sends a FaultException's own message only when exception details are included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class KNmKrkilWCF : IKNmKrkilWCF
     {
         string user;
@@ -79,7 +80,7 @@ namespace AppServer
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
-            return CallProvider("AS_DataRequest", ProviderName, Data);
+            return CallProvider("AS_DataRequest", ProviderName, (object)Data);
         }
 
         public object AS_GetProviderNames()
@@ -106,7 +107,7 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Print("ProgramLogin", pDataIN);
+            Print("ProgramLogin", (object)pDataIN);
             string name = pDataIN != null && pDataIN.Length > 0 ? pDataIN[0] as string : null;
             if (string.IsNullOrEmpty(name))
             {
@@ -122,7 +123,7 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Call("Generic", pDataIN);
+            Call("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -146,18 +147,18 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Call("GenerarRMT", pDataIN);
+            Call("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Call("AsignaEmpresa", pDataIN);
+            Call("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Call("EjecutarSQL", pDataIN);
+            Call("EjecutarSQL", (object)pDataIN);
             pDataOUT = pDataIN;
             pStError = "";
             if (pDataIN.Length > 0 && !string.IsNullOrEmpty(pDataIN[0] as string)) return 0;
