@@ -9,13 +9,14 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Text;
+using System.Threading;
 using AppServer;
 using KNmKrkilBD;
 using Xunit;
 
 public class KNmKrkilTests : IDisposable
 {
-    readonly StringWriter serverOut = new StringWriter();
+    readonly ServerOutput serverOut = new ServerOutput();
     readonly int port = FreePort();
     ServiceHost host;
     readonly KNmKrkil client = new KNmKrkil();
@@ -33,6 +34,31 @@ public class KNmKrkilTests : IDisposable
     {
         client.Dispose();
         host.Abort();
+    }
+
+    // Holds the stand-in's answer to one operation back after it has printed the call, as a
+    // server that is slow to reply would.
+    class ServerOutput : StringWriter
+    {
+        public string SlowOperation = "-";
+
+        public override void WriteLine(string value)
+        {
+            base.WriteLine(value);
+            if (value.StartsWith(SlowOperation + "(")) Thread.Sleep(2000);
+        }
+    }
+
+    // Makes the client give up on an answer after one second.
+    void ShortenTimeout()
+    {
+        object proxy = typeof(KNmKrkil).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        ((IContextChannel)proxy).OperationTimeout = TimeSpan.FromSeconds(1);
+    }
+
+    int Count(string call)
+    {
+        return serverOut.ToString().Split(new[] { call }, StringSplitOptions.None).Length - 1;
     }
 
     static int FreePort()
@@ -112,6 +138,12 @@ public class KNmKrkilTests : IDisposable
         Assert.Equal(DBNull.Value, result);
         Assert.Equal(0, errorCount);
         Assert.Equal("AS_ApplyUpdates(\"dsUsuarios\", byte[5], -1, \"od\")", ownerData);
+
+        // A delta the server took but answered too late is not sent a second time.
+        ShortenTimeout();
+        serverOut.SlowOperation = "AS_ApplyUpdates";
+        Assert.Throws<COMException>(() => client.AS_ApplyUpdates("dsUsuarios", Encoding.UTF8.GetBytes("delta 2"), -1, out errorCount, ref ownerData));
+        Assert.Equal(1, Count("byte[7]"));
     }
 
     [Fact]
@@ -188,6 +220,12 @@ public class KNmKrkilTests : IDisposable
         Assert.Equal(new object[] { "UPDATE T SET A = 1" }, (object[])dataOut);
         Assert.Equal(1, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
         Assert.Equal("EjecutarSQL: empty statement", error);
+
+        // A statement the server ran but answered too late is not run a second time.
+        ShortenTimeout();
+        serverOut.SlowOperation = "EjecutarSQL";
+        Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE T SET A = 2" }, out dataOut, out error));
+        Assert.Equal(1, Count("UPDATE T SET A = 2"));
     }
 
     [Fact]
@@ -204,7 +242,7 @@ public class KNmKrkilTests : IDisposable
         DropConnection();
         object parameters = "p";
         Assert.Contains("\"SELECT 2\", [\"p\"]", GetRecords("SELECT 2", ref parameters));
-        Assert.Equal(2, serverOut.ToString().Split(new[] { "ProgramLogin([\"ana\"])" }, StringSplitOptions.None).Length - 1);
+        Assert.Equal(2, Count("ProgramLogin([\"ana\"])"));
     }
 
     [Fact]

@@ -72,7 +72,7 @@ namespace KNmKrkilBD
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); object _res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (_res == null) return DBNull.Value; return _res; }
-            catch (TimeoutException ex) { InicializaServer(); object _res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); if (_res == null) return DBNull.Value; return _res; }
+            catch (TimeoutException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message); }
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -324,7 +324,7 @@ namespace KNmKrkilBD
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); pDataIN_ = (object[])pDataIN; object[] pDataOUT_ = null; _res = com.EjecutarSQL(pDataIN_, out pDataOUT_, out pStError); pDataOUT = pDataOUT_; return _res; }
-            catch (TimeoutException ex) { InicializaServer(); pDataIN_ = (object[])pDataIN; object[] pDataOUT_ = null; _res = com.EjecutarSQL(pDataIN_, out pDataOUT_, out pStError); pDataOUT = pDataOUT_; return _res; }
+            catch (TimeoutException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message); }
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         #endregion
