@@ -42,7 +42,7 @@ namespace KNmKrkilBD
             Set_Appserver(g_valueA, g_valueB);
 
             // Replays the login with the input saved by the last ProgramLogin call; a result of 1
-            // aborts the retry and surfaces the server's error text as a COM error.
+            // aborts the retry and surfaces the login's error text as a COM error.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -52,9 +52,11 @@ namespace KNmKrkilBD
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
-            // Replaces the channel without closing the previous one; every later call goes through
-            // this new channel.
+            // Replaces the channel and aborts the previous one; every later call goes through this
+            // new channel.
+            ServiceReference.IKNmKrkilWCF previous = com;
             com = new ServiceWrapper<ServiceReference.IKNmKrkilWCF>(valueA, valueB).Channel;
+            if (previous != null) ((IClientChannel)previous).Abort();
         }
         #endregion
 
@@ -187,7 +189,8 @@ namespace KNmKrkilBD
 
         #region Implementación Interface
         /// <summary>
-        /// Returns the server's result code; 1 is treated as a failed login by InicializaServer.
+        /// Returns the server's result code, or 1 when the call fails to get through; 1 is treated
+        /// as a failed login by InicializaServer.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -206,8 +209,8 @@ namespace KNmKrkilBD
                 return _res;
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
-            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
             catch (Exception ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
         }
 
