@@ -9,7 +9,7 @@ public interface IAppServerCom
     /// Must be called before any other member, since every call goes through the channel it creates
     /// and reconnects reuse its two values.
     /// </summary>
-    void Set_Appserver(string valueA, string valueB);
+    void Set_Appserver(string host, string port);
 
     int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
     int Generic(object pDataIN, out object pDataOUT);

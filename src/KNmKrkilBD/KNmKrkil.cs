@@ -30,7 +30,7 @@ namespace KNmKrkilBD
         object g_data_in, g_data_out;
         string g_Txterror;
 
-        string g_valueA, g_valueB;
+        string g_host, g_port;
         /// <summary>
         /// Rebuilds the channel and logs in again after a dropped connection. Any exception thrown
         /// here escapes the caller's catch block unwrapped.
@@ -39,7 +39,7 @@ namespace KNmKrkilBD
         {
             // Reconnects with the endpoint values stored by the last Set_Appserver call, so
             // Set_Appserver must have run at least once before any retry path can succeed.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // Replays the login with the input saved by the last ProgramLogin call; a result of 1
             // aborts the retry and surfaces the login's error text as a COM error.
@@ -49,13 +49,13 @@ namespace KNmKrkilBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA; g_valueB = valueB;
+            g_host = host; g_port = port;
             // Replaces the channel and aborts the previous one; every later call goes through this
             // new channel.
             ServiceReference.IKNmKrkilWCF previous = com;
-            com = new ServiceWrapper<ServiceReference.IKNmKrkilWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmKrkilWCF>(host, port).Channel;
             if (previous != null) ((IClientChannel)previous).Abort();
         }
         #endregion

@@ -8,13 +8,11 @@ namespace KactusDiscovery
     /// </summary>
     public class ServiceWrapper<T>
     {
-        /// <param name="valueA">The server's host name.</param>
-        /// <param name="valueB">The server's port.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             // SecurityMode.None keeps the transport session that a SessionMode.Required contract needs.
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             Channel = factory.CreateChannel();
         }
 
