@@ -287,8 +287,7 @@ namespace KNmKrkilBD
             {
                 object[] pDataIN_ = (object[])pDataIN;
 
-                int _res = com.GenerarRMT(pDataIN_);
-                return _res;
+                return com.GenerarRMT(pDataIN_);
             }
             catch (FaultException ex) { throw new System.Runtime.InteropServices.COMException(ex.Message); }
             catch (CommunicationException ex) { throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message); }
